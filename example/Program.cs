@@ -50,7 +50,7 @@ void Handle(string line)
             if (game.levelCompletePanel.activeSelf)
             {
                 game.levelCompletePanel.SetActive(false);
-                game.NexLevel();
+                game.NextLevel();
             }
             break;
         default:

@@ -198,7 +198,7 @@ public class GameManager : MonoBehaviour
         Time.timeScale = 2.0f;
     }
 
-    public void NexLevel()
+    public void NextLevel()
     {
         // Lines from the last successful run are added to the total. Running again resets
         // currentLines to 0.

@@ -161,10 +161,10 @@ public class GameTests
     {
         Play("loop(3){\nmove();\n}");
         game.levelCompletePanel.SetActive(false);
-        game.NexLevel();
+        game.NextLevel();
         Assert.Equal(string.Empty, game.codeInput.text);
         Play("loop(3){\nmove();\n}\nturn(left);\nloop(2){\nmove();\n}");
-        game.NexLevel();
+        game.NextLevel();
         Assert.True(game.gameFinishedPanel.activeSelf);
         Assert.Equal("Ukończyłeś grę używając 4 linii akcji", game.gameFinishedText.text);
     }
