@@ -84,7 +84,7 @@ public class GameManager : MonoBehaviour
 
         for (int x = 0; x < map.width; x++)
         {
-            // Цикл для прохода по линиям
+            // Loop through the columns of the image
             int p;
             // The parity is flipped before each tile, so neighbouring tiles alternate between
             // tiles[0] and tiles[1] in a checkerboard.
@@ -145,8 +145,8 @@ public class GameManager : MonoBehaviour
 
         codeSplit = new List<string>();
 
-        // All spaces, tabs and carriage returns are removed and the text is lowercased, so "Move (
-        // );" matches "move();".
+        // All spaces, tabs and carriage returns are removed and the text is lowercased, so
+        // "Move ( );" matches "move();".
         string[] lines = codeInput.text.Replace('\r', ' ').Replace(" ", string.Empty).Replace("\t", string.Empty).ToLower().Split('\n');
 
         foreach (string st in lines)
