@@ -152,7 +152,6 @@ public class GameManager : MonoBehaviour
         foreach (string st in lines)
             codeSplit.Add(st);
 
-        codeInterpreted = new List<ICodeStep>();
         interpretedLine = -1;
 
         // A null result means a parse error, and errorLine then marks the faulty line.
