@@ -306,16 +306,16 @@ public class GameManager : MonoBehaviour
         return interpretedCode;
     }
 
-    private void DebugInterpretation(string tabs, List<ICodeStep> step)
+    private void DebugInterpretation(string tabs, List<ICodeStep> steps)
     {
-        for (int i = 0; i < step.Count; i++)
+        for (int i = 0; i < steps.Count; i++)
         {
-            if (step[i].GetType() == typeof(Command))
-                Debug.Log(tabs + " " + (step[i] as Command).cmd + " line: " + (step[i] as Command).line);
+            if (steps[i].GetType() == typeof(Command))
+                Debug.Log(tabs + " " + (steps[i] as Command).cmd + " line: " + (steps[i] as Command).line);
             else
             {
-                Debug.Log(tabs + "\tLoop(" + (step[i] as Loop).iterations);
-                DebugInterpretation(tabs + "\t\t", (step[i] as Loop).steps);
+                Debug.Log(tabs + "\tLoop(" + (steps[i] as Loop).iterations);
+                DebugInterpretation(tabs + "\t\t", (steps[i] as Loop).steps);
             }
         }
     }
